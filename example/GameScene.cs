@@ -27,7 +27,7 @@ public class GameScene
         ("Blast Boost", 1, 1.2f, "Bombs blast farther."),
         ("Ricochet Rise", 3, 2, "Bullets bounce more often."),
         ("Bullet Blitz", 100, 1.2f, "Bullets fly faster."),
-        ("Chain Chance+", 1, 1.5f, "Combos last longer."),
+        ("Chain Chance+", 2, 1.5f, "Combos last longer."),
         ("Quickfire", 5, 1.2f, "Fire more bullets a second."),
         ("Precious Pop", 1, 1.2f, "Rare spheres grow faster."),
         ("Jetpack Jolt", 10, 1.2f, "A stronger jetpack."),
