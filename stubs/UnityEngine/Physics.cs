@@ -96,10 +96,15 @@ namespace UnityEngine
             Vector3[] from = colliders.Select((c, i) => bodies[i] != null && start.TryGetValue(bodies[i], out Vector3 p) ? p : to[i]).ToArray();
             float[] reach = colliders.Select(c => c is SphereCollider s ? s.worldRadius : ((BoxCollider)c).halfSize.magnitude).ToArray();
             var now = new HashSet<(Collider, Collider)>();
-            for (int i = 0; i < colliders.Length; i++)
+            // Sweep and prune: only pairs whose reaches overlap along x are tested.
+            float[] low = colliders.Select((c, i) => Math.Min(from[i].x, to[i].x) - reach[i]).ToArray();
+            float[] high = colliders.Select((c, i) => Math.Max(from[i].x, to[i].x) + reach[i]).ToArray();
+            int[] order = Enumerable.Range(0, colliders.Length).OrderBy(i => low[i]).ToArray();
+            for (int first = 0; first < order.Length; first++)
             {
-                for (int j = i + 1; j < colliders.Length; j++)
+                for (int second = first + 1; second < order.Length && low[order[second]] <= high[order[first]]; second++)
                 {
+                    (int i, int j) = (order[first], order[second]);
                     // The sphere goes first; two boxes never collide here.
                     (int a, int b) = colliders[i] is SphereCollider ? (i, j) : (j, i);
                     if (colliders[a] is not SphereCollider sphere || (bodies[a] == null && bodies[b] == null) || colliders[a].gameObject == colliders[b].gameObject
