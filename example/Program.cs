@@ -17,7 +17,7 @@ while (!Application.quitRequested && (line = System.Console.ReadLine()) != null 
     bool known = words.Length switch
     {
         2 when words[0] == "wait" && float.TryParse(last, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds) && seconds >= 0 => Run(() => Engine.Run(seconds)),
-        2 when words[0] == "key" && System.Enum.TryParse(last, out KeyCode key) => Run(() => { Input.PressKey(key); Engine.Frame(); }),
+        2 when words[0] == "key" && System.Enum.TryParse(last, out KeyCode key) && System.Enum.IsDefined(key) => Run(() => { Input.PressKey(key); Engine.Frame(); }),
         2 when words[0] == "click" && scene.controls.ContainsKey(last) && !new[] { "sensitivity", "invertx", "inverty" }.Contains(last) => Use(last, 0),
         3 when words[0] == "slider" && words[1] == "sensitivity" && float.TryParse(last, NumberStyles.Float, CultureInfo.InvariantCulture, out float value) => Use(words[1], value),
         3 when words[0] == "toggle" && (words[1] == "invertx" || words[1] == "inverty") && (last == "on" || last == "off") => Use(words[1], last == "on" ? 1 : 0),
