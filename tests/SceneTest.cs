@@ -7,7 +7,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>Each test plays a fresh scene from the start's builder, with PlayerPrefs in a file of its own.</summary>
-public abstract class SceneTest
+public abstract class SceneTest : System.IDisposable
 {
     protected GameScene scene;
 
@@ -17,6 +17,8 @@ public abstract class SceneTest
         Random.InitState(1);
         scene = GameScene.Build();
     }
+
+    public void Dispose() => File.Delete(PlayerPrefs.path);
 
     protected MyGameManager Game => scene.game;
     protected SphereManager Spheres => scene.sphereManager;
