@@ -104,7 +104,8 @@ namespace UnityEngine
             {
                 for (int second = first + 1; second < order.Length && low[order[second]] <= high[order[first]]; second++)
                 {
-                    (int i, int j) = (order[first], order[second]);
+                    // Keyed in the colliders' creation order, which stays the same from step to step.
+                    (int i, int j) = (Math.Min(order[first], order[second]), Math.Max(order[first], order[second]));
                     // The sphere goes first; two boxes never collide here.
                     (int a, int b) = colliders[i] is SphereCollider ? (i, j) : (j, i);
                     if (colliders[a] is not SphereCollider sphere || (bodies[a] == null && bodies[b] == null) || colliders[a].gameObject == colliders[b].gameObject
