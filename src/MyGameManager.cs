@@ -58,6 +58,25 @@ public class MyGameManager : MonoBehaviour
             timeDecay = Mathf.Exp(-(Time.time - gameStartTime)/ timeAfterWhichMultiplierHasExponetiallyDecayedTo1OverESoThatTheGameCannotGoOnForEver);
             timeLeft -= Time.deltaTime;
             timerText.text = timeLeft.ToString("F2");
+            // Fires once, more than one second after the last advance. Setting lastComboAdvance to
+            // MaxValue blocks repeats until the next advance. It runs before the lapse check below,
+            // so a combo that lapses in the same frame still sounds.
+            if (lastComboAdvance - Time.time < -1 && comboMultiplier >= 2)
+            {
+                lastComboAdvance = float.MaxValue;
+                int comboIndex = 0;
+                // Multipliers 2 to 9 map to child 0 to 7, and anything higher reuses child 7.
+                // Combo therefore needs at least 8 children with an AudioSource.
+                if (comboMultiplier > 9)
+                {
+                    comboIndex = 7;
+                }
+                else
+                {
+                    comboIndex = comboMultiplier - 2;
+                }
+                Combo.GetChild(comboIndex).GetComponent<AudioSource>().Play();
+            }
             // The combo lapses when nothing has extended it within comboTime seconds.
             if (Time.time - timeLastComboExtension > comboTime)
             {
@@ -95,24 +114,6 @@ public class MyGameManager : MonoBehaviour
             {
                 ChangeTime(timeReciever.holdingValue);
                 timeReciever.ResetValue();
-            }
-            // Fires once, more than one second after the last advance. Setting lastComboAdvance to
-            // MaxValue blocks repeats until the next advance.
-            if (lastComboAdvance - Time.time < -1 && comboMultiplier >= 2)
-            {
-                lastComboAdvance = float.MaxValue;
-                int comboIndex = 0;
-                // Multipliers 2 to 9 map to child 0 to 7, and anything higher reuses child 7.
-                // Combo therefore needs at least 8 children with an AudioSource.
-                if (comboMultiplier > 9)
-                {
-                    comboIndex = 7;
-                }
-                else
-                {
-                    comboIndex = comboMultiplier - 2;
-                }
-                Combo.GetChild(comboIndex).GetComponent<AudioSource>().Play();
             }
         }
     }
@@ -358,7 +359,10 @@ public class MyGameManager : MonoBehaviour
     }
     public void ResetCombo()
     {
-        comboLostFeedback?.PlayFeedbacks();
+        if (comboMultiplier > 1)
+        {
+            comboLostFeedback?.PlayFeedbacks();
+        }
         comboScore = 0;
         timeLastComboExtension = Time.time;
         comboMultiplier = 1; comboTreshold = comboTresholdInital;

@@ -75,7 +75,7 @@ public class ObjectPooler : MonoBehaviour
             {
                 // A maxSize of 0 means no cap. The cap counts active objects, including those
                 // still waiting out the return delay.
-                if (poolInfo.maxSize == 0 || activeObjectsDictionary[tag].Count < poolInfo.maxSize)
+                if (poolInfo.maxSize == 0 || !activeObjectsDictionary.ContainsKey(tag) || activeObjectsDictionary[tag].Count < poolInfo.maxSize)
                 {
                     objectToSpawn = Instantiate(poolInfo.prefab);
                     objectToSpawn.transform.parent = parents[tag].transform;
@@ -100,8 +100,9 @@ public class ObjectPooler : MonoBehaviour
     public float delayBeforeAvailable = 1;
     public void ReturnToPool(string tag, GameObject obj)
     {
-        // Objects not currently tracked as active under this tag are ignored.
-        if (activeObjectsDictionary.ContainsKey(tag) && activeObjectsDictionary[tag].Contains(obj))
+        // Objects not currently tracked as active under this tag, or already returned and waiting
+        // out the delay, are ignored.
+        if (activeObjectsDictionary.ContainsKey(tag) && activeObjectsDictionary[tag].Contains(obj) && obj.activeSelf)
         {
             StartCoroutine(returnDelayed(tag, obj));
             

@@ -102,6 +102,11 @@ public class PlayerMovement : MonoBehaviour
                 Vector3 spawnDirection = Vector3.Normalize(crosshair.transform.position - cam.transform.position);
 
                 GameObject newBullet = ObjectPooler.Instance.SpawnFromPool("bullet", spawnPosition + bulletoffset * spawnDirection, Quaternion.identity);
+                // An empty pool at its cap, or no bullet pool, fires nothing.
+                if (newBullet == null)
+                {
+                    return;
+                }
                 Rigidbody bulletRigibody = newBullet.GetComponent<Rigidbody>();
                 BulletScript bulletscript = newBullet.GetComponent<BulletScript>();
                 bulletRigibody.velocity = bulletSpeed * spawnDirection;

@@ -25,9 +25,9 @@ public class ValueBar : MonoBehaviour
             MaxValue += 0.0001f;
         }
 
-        // Values at or outside the range leave the filler unchanged, so a bar can stick just short
-        // of full or empty.
-        if (Value > MinValue && Value < MaxValue)
+        // Values outside the range show the bar full or empty.
+        Value = Mathf.Clamp(Value, MinValue, MaxValue);
+        if (Value >= MinValue && Value <= MaxValue)
         {
             float t = (Value - MinValue) / (MaxValue - MinValue);
 

@@ -127,6 +127,12 @@ public class JobTests : SceneTest
         Assert.Equal(count, Spheres.numSpheres);
         Assert.Equal(volume, Spheres.totalSphereVolume, 3);
         Assert.NotEqual(0, Count<CollectionSphere>());
+
+        scene.pooler.poolDictionary["bullet"].Clear();
+        scene.pooler.pools.Single(p => p.tag == "bullet").maxSize = 1;
+        Input.SetAxis("Fire1", 1);
+        Wait(0.5f);
+        Assert.InRange(Count<BulletScript>(), 0, 1);
     }
 
     [Fact]
@@ -212,6 +218,7 @@ public class JobTests : SceneTest
     public void PointsPastTheThresholdsRaiseTheComboUntilItLapses()
     {
         Play();
+        Game.comboTime = 1;
         void Points(int points)
         {
             Game.pointReciever.AddValue(points);
@@ -226,9 +233,12 @@ public class JobTests : SceneTest
         Points(900);
         Assert.Equal("Combo X2", Game.comboBar.text.text);
         Assert.Equal(3200, Game.score);
-        Wait(Game.comboTime + 0.1f);
+        string lapse = Output(() => Wait(Game.comboTime + 0.1f));
+        Assert.Contains("[sound] Combo x3", lapse);
+        Assert.Contains("comboLostFeedback: play", lapse);
         Assert.Equal(1, Game.comboMultiplier);
         Assert.False(Game.comboBar.gameObject.activeInHierarchy);
+        Assert.DoesNotContain("comboLostFeedback", Output(() => Wait(3)));
     }
 
     [Fact]

@@ -81,6 +81,7 @@ namespace UnityEngine
         public static float Exp(float f) => MathF.Exp(f);
         public static float Abs(float f) => MathF.Abs(f);
         public static float Max(float a, float b) => MathF.Max(a, b);
+        public static float Clamp(float value, float min, float max) => MathF.Min(MathF.Max(value, min), max);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
         public static float Sqrt(float f) => MathF.Sqrt(f);
         public static float Log(float f) => MathF.Log(f);
