@@ -10,7 +10,8 @@ public class RuleTests : SceneTest
     {
         (Spheres.spawnChancePerSecond, Spheres.spawnRateIncreasePerSecond) = (0, 0);
         var pooler = scene.pooler;
-        (pooler.pools.Single(p => p.tag == "Bomb").initialSize, pooler.pools.Single(p => p.tag == "Bomb").maxSize) = (0, 50);
+        var bombPool = pooler.pools.Single(p => p.tag == "Bomb");
+        (bombPool.initialSize, bombPool.maxSize) = (0, 50);
         Engine.Frame();
         GameObject Take() => pooler.SpawnFromPool("Bomb", Vector3.zero, Quaternion.identity);
         Assert.Contains("nothing", Output(() => Assert.Null(pooler.SpawnFromPool("nothing", Vector3.zero, Quaternion.identity))));
