@@ -347,7 +347,7 @@ public class MyGameManager : MonoBehaviour
             timeLastComboExtension = Time.time;
             comboBar.gameObject.SetActive(true);
             // The label shows "Combo" at multiplier 2, then "Combo X2" at 3 and so on.
-            comboBar.text.text = comboMultiplier == 2 ? "Combo" : "Combo X" + (comboMultiplier-1).ToString(); ;
+            comboBar.text.text = comboMultiplier == 2 ? "Combo" : "Combo X" + (comboMultiplier-1).ToString();
             comboBar.MaxValue = comboTreshold;
             lastComboAdvance = Time.time;
         }
