@@ -27,13 +27,10 @@ public class ValueBar : MonoBehaviour
 
         // Values outside the range show the bar full or empty.
         Value = Mathf.Clamp(Value, MinValue, MaxValue);
-        if (Value >= MinValue && Value <= MaxValue)
-        {
-            float t = (Value - MinValue) / (MaxValue - MinValue);
+        float t = (Value - MinValue) / (MaxValue - MinValue);
 
-            // Right inset shrinks as t grows, e.g. t 0.25 over 500 pixels gives a 375-pixel inset.
-            Filler.MMSetRight((1 - t) * (MaxRect - MinRect));
-        }
+        // Right inset shrinks as t grows, e.g. t 0.25 over 500 pixels gives a 375-pixel inset.
+        Filler.MMSetRight((1 - t) * (MaxRect - MinRect));
     }
 
     // Update is called once per frame
